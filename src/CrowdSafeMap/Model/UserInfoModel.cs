@@ -1,9 +1,0 @@
-namespace CrowdSafeMap.Model
-{
-    /// <summary>
-    /// Empty model with no members.
-    /// </summary>
-    public class UserInfoModel
-    {
-    }
-}
