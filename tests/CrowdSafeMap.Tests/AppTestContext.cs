@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Http.Json;
 using CrowdSafeMap;
 using CrowdSafeMap.Services;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor.Services;
 
@@ -13,6 +14,7 @@ namespace CrowdSafeMap.Tests;
 /// </summary>
 public class AppTestContext : BunitContext
 {
+    public const string ChatApiUrl = "http://chat.test/api/generate";
     public FakeServer Server { get; } = new();
 
     public AppTestContext()
@@ -21,6 +23,8 @@ public class AppTestContext : BunitContext
         Services.AddScoped(sp => new HttpClient(Server));
         Services.AddHttpClient();
         Services.ConfigureHttpClientDefaults(b => b.ConfigurePrimaryHttpMessageHandler(() => Server));
+        Services.AddSingleton<IConfiguration>(new ConfigurationBuilder()
+            .AddInMemoryCollection(new Dictionary<string, string?> { ["ChatApiUrl"] = ChatApiUrl }).Build());
         Services.AddMudServices();
         Services.AddSingleton<DataSingletonService>();
         Services.AddScoped<AuthenticationService>();

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
+using Microsoft.Extensions.Configuration;
 using MudBlazor;
 
 namespace CrowdSafeMap.Pages
@@ -43,6 +44,9 @@ namespace CrowdSafeMap.Pages
 
         [Inject]
         private HttpClient Http { get; set; }
+
+        [Inject]
+        private IConfiguration Configuration { get; set; }
 
         private string userInput;
         private List<ChatMessage> messages = new List<ChatMessage>();
@@ -113,7 +117,7 @@ namespace CrowdSafeMap.Pages
             {
                 // Posts the prompt and reads the reply as newline-delimited JSON, one object per
                 // line, rather than as one JSON document.
-                var response = await Http.PostAsJsonAsync("http://203.0.113.150:11434/api/generate", new
+                var response = await Http.PostAsJsonAsync(Configuration["ChatApiUrl"], new
                 {
                     model = "mistral:7b",
                     prompt = userInput
