@@ -12,8 +12,12 @@ namespace CrowdSafeMap.Tests;
 /// Registers the app's services as Program.cs does, with FakeServer answering in place of the
 /// servers and bUnit's JS interop in place of the browser.
 /// </summary>
-public class AppTestContext : BunitContext
+public class AppTestContext : BunitContext, IAsyncLifetime
 {
+    // MudBlazor's services can only be disposed asynchronously.
+    Task IAsyncLifetime.InitializeAsync() => Task.CompletedTask;
+    Task IAsyncLifetime.DisposeAsync() => DisposeAsync().AsTask();
+
     public const string ChatApiUrl = "http://chat.test/api/generate";
     public FakeServer Server { get; } = new();
 
@@ -51,7 +55,7 @@ public class FakeServer : HttpMessageHandler
 
     public static HttpResponseMessage Json(object value) => new(HttpStatusCode.OK) { Content = JsonContent.Create(value) };
 
-    public IEnumerable<string> Urls => Requests.Select(r => r.Request.RequestUri!.ToString());
+    public IEnumerable<string> Urls => Requests.Select(r => r.Request.RequestUri!.AbsoluteUri);
 
     protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
     {

@@ -30,6 +30,18 @@ public class CustomerSupportTests : AppTestContext
     }
 
     [Fact]
+    public void EnterSendsTheMessage()
+    {
+        Server.On(ChatApiUrl, _ => FakeServer.Json(new { response = "Hi", done = true }));
+        var cut = Render<CustomerSupport>();
+
+        cut.Find("input").Input("Hello");
+        cut.Find("input").KeyDown(new Microsoft.AspNetCore.Components.Web.KeyboardEventArgs { Key = "Enter" });
+
+        cut.WaitForAssertion(() => Assert.Equal("Hi", cut.Find(".bot-message").TextContent));
+    }
+
+    [Fact]
     public void FailingServerShowsTheErrorInTheSnackbar()
     {
         var cut = Send(HttpStatusCode.InternalServerError);

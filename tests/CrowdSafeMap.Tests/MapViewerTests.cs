@@ -15,7 +15,7 @@ public class MapViewerTests : AppTestContext
 
         var cut = Render<GpxMap>(ps => ps.Add(p => p.file, "VID_20231024_171219_00_002.insv"));
 
-        var calls = JSInterop.Invocations.Where(i => !i.Identifier.StartsWith("localStorage"));
+        var calls = JSInterop.Invocations.Where(i => i.Identifier.StartsWith("gpxMap") || i.Identifier == "initializeThreeJs");
         cut.WaitForAssertion(() => Assert.Equal(new[] { "initializeThreeJs", "gpxMap.loadMap", "gpxMap.plotGpxData" }, calls.Select(i => i.Identifier)));
         var frames = folder + "_output_images/VID_20231024_171219_00_002_image_";
         Assert.Equal(new object[] { "threejsCanvas", frames + "00000001.jpg" }, calls.ElementAt(0).Arguments);

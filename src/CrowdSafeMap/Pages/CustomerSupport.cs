@@ -81,7 +81,7 @@ namespace CrowdSafeMap.Pages
                     // Immediate pushes each keystroke through ValueChanged, so the Disabled state
                     // above tracks typing.
                     paper.AddAttribute(16, "Immediate", true);
-                    paper.AddAttribute(17, "OnKeyPress", EventCallback.Factory.Create<KeyboardEventArgs>(this, HandleKeyPress));
+                    paper.AddAttribute(17, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, HandleKeyPress));
                     paper.AddAttribute(18, "Value", userInput);
                     paper.AddAttribute(19, "ValueChanged", EventCallback.Factory.Create<string>(this, value => { userInput = value; }));
                     paper.CloseComponent();

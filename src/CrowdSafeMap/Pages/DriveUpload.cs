@@ -105,6 +105,22 @@ namespace CrowdSafeMap.Pages
                     cameraSection.AddAttribute(33, "ChildContent", (RenderFragment)(text => text.AddContent(34, "2. Camera Select")));
                     cameraSection.CloseComponent();
 
+                    cameraSection.OpenComponent<MudTextField<string>>(92);
+                    cameraSection.AddAttribute(93, "Label", "Search by Name");
+                    cameraSection.AddAttribute(94, "Variant", Variant.Outlined);
+                    cameraSection.AddAttribute(95, "Value", searchName);
+                    // Only stores the typed text; the Search button sends the request.
+                    cameraSection.AddAttribute(96, "ValueChanged", EventCallback.Factory.Create<string>(this, value => { searchName = value; }));
+                    cameraSection.CloseComponent();
+
+                    cameraSection.OpenComponent<MudButton>(97);
+                    cameraSection.AddAttribute(98, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, SearchModels));
+                    cameraSection.AddAttribute(99, "Color", Color.Primary);
+                    cameraSection.AddAttribute(100, "Variant", Variant.Filled);
+                    cameraSection.AddAttribute(101, "Style", "margin-top:10px;");
+                    cameraSection.AddAttribute(102, "ChildContent", (RenderFragment)(label => label.AddContent(103, "Search")));
+                    cameraSection.CloseComponent();
+
                     cameraSection.OpenComponent<MudSelect<CameraModel>>(35);
                     cameraSection.AddAttribute(36, "Variant", Variant.Filled);
                     cameraSection.AddAttribute(37, "Label", "Select Camera Model");
