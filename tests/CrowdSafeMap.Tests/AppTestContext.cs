@@ -42,6 +42,10 @@ public class AppTestContext : BunitContext, IAsyncLifetime
         Server.On("user/info", _ => FakeServer.Json(new { email, nickname = "Tester" }));
     }
 
+    /// <summary>Clicks the last button with that text.</summary>
+    public static void Click<T>(IRenderedComponent<T> cut, string text) where T : Microsoft.AspNetCore.Components.IComponent =>
+        cut.FindAll("button").Last(b => b.TextContent.Trim() == text).Click();
+
     public string NavigatedTo => Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>().Uri;
 }
 
