@@ -17,6 +17,7 @@ public class IndexTests : AppTestContext
 
         cut.WaitForAssertion(() => Assert.Equal("http://localhost/login", NavigatedTo));
         Assert.Equal(new object[] { "authToken" }, JSInterop.VerifyInvoke("localStorage.removeItem").Arguments);
+        Assert.Null(Services.GetRequiredService<HttpClient>().DefaultRequestHeaders.Authorization);
         var auth = Services.GetRequiredService<Services.AuthenticationService>();
         Services.GetRequiredService<DataSingletonService>().GetUserInfoAsync(auth).Wait();
         Assert.Equal(2, Server.Urls.Count(u => u.EndsWith("user/info")));

@@ -110,6 +110,8 @@ namespace CrowdSafeMap.Services
         public async Task Logout()
         {
             await _jsRuntime.InvokeVoidAsync("localStorage.removeItem", TokenKey);
+            // GetUserInfoDataAsync set the bearer on the shared HttpClient; later requests must not carry it.
+            _httpClient.DefaultRequestHeaders.Authorization = null;
             // The token is removed before the cached user info is cleared, and the event comes
             // last, so handlers see a logged-out state.
             _dataSingletonService.ClearUserInfo();
