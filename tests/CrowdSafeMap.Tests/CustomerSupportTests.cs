@@ -32,13 +32,30 @@ public class CustomerSupportTests : AppTestContext
     [Fact]
     public void EnterSendsTheMessage()
     {
-        Server.On(ChatApiUrl, _ => FakeServer.Json(new { response = "Hi", done = true }));
+        Server.On(ChatApiUrl, _ => new HttpResponseMessage(HttpStatusCode.OK) { Content = new LateContent("{\"response\":\"Hi\",\"done\":true}") });
         var cut = Render<CustomerSupport>();
 
         cut.Find("input").Input("Hello");
         cut.Find("input").KeyDown(new Microsoft.AspNetCore.Components.Web.KeyboardEventArgs { Key = "Enter" });
 
         cut.WaitForAssertion(() => Assert.Equal("Hi", cut.Find(".bot-message").TextContent));
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindComponent<MudTextField<string>>().Instance.Value));
+    }
+
+    /// <summary>An answer that, like a real one, arrives after the call that asked for it has returned.</summary>
+    private class LateContent(string text) : HttpContent
+    {
+        protected override async Task SerializeToStreamAsync(Stream stream, System.Net.TransportContext? context)
+        {
+            await Task.Yield();
+            await stream.WriteAsync(System.Text.Encoding.UTF8.GetBytes(text));
+        }
+
+        protected override bool TryComputeLength(out long length)
+        {
+            length = -1;
+            return false;
+        }
     }
 
     [Fact]

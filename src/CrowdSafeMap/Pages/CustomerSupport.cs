@@ -168,13 +168,12 @@ namespace CrowdSafeMap.Pages
             userInput = string.Empty;
         }
 
-        private void HandleKeyPress(KeyboardEventArgs e)
+        private async Task HandleKeyPress(KeyboardEventArgs e)
         {
             if (e.Key == "Enter")
             {
-                // The returned task is not awaited, so errors are handled only inside SendMessage
-                // and the key handler returns at once.
-                SendMessage();
+                // Awaited so the page re-renders after SendMessage has cleared the field.
+                await SendMessage();
             }
         }
 
