@@ -74,6 +74,15 @@ public class DriveUploadTests : AppTestContext
     }
 
     [Fact]
+    public async Task FailedProcessingIsAnError()
+    {
+        Server.On("process-videos", _ => new HttpResponseMessage(HttpStatusCode.InternalServerError));
+        var upload = Services.GetRequiredService<UploadService>();
+
+        await Assert.ThrowsAsync<HttpRequestException>(() => upload.ConvertVideoAsync("a.insv", "b.insv", "user@example.com"));
+    }
+
+    [Fact]
     public void SetFilesTakesExactlyTwoFiles()
     {
         var upload = Services.GetRequiredService<UploadService>();

@@ -48,6 +48,10 @@ namespace CrowdSafeMap.Services
 
             var response = await _httpClient.PostAsJsonAsync("https://api.crowdsafe.example/api/v1/drive/process-videos", requestModel);
             var success = response.IsSuccessStatusCode;
+            if (!success)
+            {
+                throw new HttpRequestException($"Failed to process videos: {response.ReasonPhrase}");
+            }
         }
 
         /// <summary>
