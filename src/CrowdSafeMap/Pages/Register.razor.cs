@@ -35,7 +35,8 @@ namespace CrowdSafeMap.Pages
             var buffer = new byte[resizedFile.Size];
             // The read stream throws if the resized file exceeds 512000 bytes, so a large PNG
             // fails here instead of loading.
-            await resizedFile.OpenReadStream(maxAllowedSize: 512000).ReadExactlyAsync(buffer);
+            using var stream = resizedFile.OpenReadStream(maxAllowedSize: 512000);
+            await stream.ReadExactlyAsync(buffer);
             // A data URL lets the img tag show the picture without a server round trip.
             profileImage = "data:image/png;base64," + Convert.ToBase64String(buffer);
         }
