@@ -217,7 +217,7 @@ namespace CrowdSafeMap.Pages
 
         private void ViewGpxMap(string videoName)
         {
-            NavigationManager.NavigateTo($"/gpxmap/{videoName}");
+            NavigationManager.NavigateTo($"/gpxmap/{Uri.EscapeDataString(videoName)}");
         }
 
         /// <summary>
