@@ -14,7 +14,7 @@ using MudBlazor;
 namespace CrowdSafeMap.Pages
 {
     [Route("/drive-upload")]
-    public class DriveUpload : ComponentBase
+    public class DriveUpload : ComponentBase, IDisposable
     {
         [Inject]
         private DataSingletonService DataSingletonService { get; set; }
@@ -305,6 +305,12 @@ namespace CrowdSafeMap.Pages
             _selectedFiles = null;
             _selectedCameraModel = null;
             StateHasChanged();
+        }
+
+        public void Dispose()
+        {
+            // The service outlives the page; it must not re-render a disposed page on progress.
+            UploadService.OnProgressChanged = null;
         }
 
         private void CancelUpload()
